@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 
 using NUnit.Framework;
@@ -18,6 +19,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5.Tests
     {
       m_Network = Path.GetTempFileName();
       Environment.SetEnvironmentVariable("IRC5_NETWORK", m_Network);
+      WriteNetwork();
       File.Delete(SettingsPath());
     }
 
@@ -48,6 +50,15 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5.Tests
     {
       return String.Format("<Controller GUID='G-{2}' SystemName='{0}' ControllerName='{1}' ControllerID='ID-{2}' Host='{2}' Virtual='{3}'>{4}</Controller>",
         systemName, controllerName, host, isVirtual ? "true" : "false", tasks);
+    }
+
+    /// <summary>
+    /// Raises the control's DoubleClick, as a double-click of the mouse does.
+    /// </summary>
+    protected static void DoubleClick(Control control)
+    {
+      MethodInfo method = typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance);
+      method.Invoke(control, new object[] { EventArgs.Empty });
     }
 
     /// <summary>
