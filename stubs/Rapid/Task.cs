@@ -46,9 +46,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
       bool changed = false;
       foreach (XmlElement element in entry.SelectNodes("Module"))
       {
+        string name = element.GetAttribute("Name");
         Module module = null;
         foreach (Module m in m_Modules)
-          if (m.Name == element.GetAttribute("Name"))
+          if (m.Name == name)
             module = m;
 
         if (module == null)
