@@ -6,8 +6,6 @@ using System.Xml;
 
 using NUnit.Framework;
 
-using DRAVEVIO.Robotics.Paint.Controller.IRC5;
-
 namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5.Tests
 {
   [TestFixture]
