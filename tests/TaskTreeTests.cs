@@ -44,7 +44,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5.Tests
     /// Hands the tree a controller for the one picked in the dialog and connects it, as the example
     /// program does.
     /// </summary>
-    private RobotController Connect(string host)
+    private void Connect(string host)
     {
       ControllerInfo info;
       using (FrmSelectController dialog = new FrmSelectController())
@@ -57,7 +57,6 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5.Tests
       RobotController controller = new RobotController(info);
       m_Tree.SetController(controller);
       controller.Connect();
-      return controller;
     }
 
     /// <summary>
