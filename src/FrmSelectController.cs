@@ -46,6 +46,10 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5
 
       m_ControllerInfo = null;
 
+      // Scanner events arrive on other threads; the handle is created before scanning starts, so
+      // InvokeRequired sees them before the form is shown.
+      this.CreateHandle();
+
       m_ScannerRC = new DRAVEVIO.Robotics.Paint.Controller.IRC5.Transport.RC.Scanner();
       m_ScannerRC.NewController += new Handler<DRAVEVIO.Robotics.Paint.Controller.IRC5.ControllerInfo>(this.m_Scanner_NewController);
       m_ScannerRC.DroppedController += new Handler<DRAVEVIO.Robotics.Paint.Controller.IRC5.ControllerInfo>(this.m_Scanner_DroppedController);

@@ -197,6 +197,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5
             n.ImageIndex = 2;
           else
             n.ImageIndex = 3;
+          n.SelectedImageIndex = n.ImageIndex;
           m_TreeView.Invalidate();
           return;
         }
@@ -278,6 +279,9 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5
     /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
     protected override void Dispose(bool disposing)
     {
+      // Detach from the controller and its tasks, so their events no longer reach this control.
+      if (disposing)
+        this.SetController(null);
       if (disposing && (components != null))
       {
         components.Dispose();

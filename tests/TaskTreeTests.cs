@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 
 using NUnit.Framework;
@@ -21,6 +22,8 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5.Tests
     private TreeView m_View;
     private object m_Selected;
     private object m_DoubleClicked;
+    private RobotController m_Controller;
+    private Exception m_Error;
 
     [SetUp]
     public void ShowTree()
@@ -44,7 +47,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5.Tests
     /// Hands the tree a controller for the one picked in the dialog and connects it, as the example
     /// program does.
     /// </summary>
-    private void Connect(string host)
+    private RobotController Connect(string host)
     {
       ControllerInfo info;
       using (FrmSelectController dialog = new FrmSelectController())
@@ -57,6 +60,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5.Tests
       RobotController controller = new RobotController(info);
       m_Tree.SetController(controller);
       controller.Connect();
+      return controller;
     }
 
     /// <summary>
@@ -104,6 +108,31 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5.Tests
 
       WriteNetwork();
       WaitFor("");
+
+      // Once the tree is disposed, its controller's events on another thread no longer reach it.
+      WriteNetwork(Entry("A", "", "127.0.0.1", false, Tasks));
+      m_Controller = Connect("127.0.0.1");
+      m_Window.Dispose();
+      WriteNetwork();
+      Thread thread = new Thread(new ThreadStart(this.ReadControllerAgain));
+      thread.Start();
+      thread.Join();
+      Assert.IsNull(m_Error);
+    }
+
+    /// <summary>
+    /// Has the controller read the network on this thread, as its own thread does.
+    /// </summary>
+    private void ReadControllerAgain()
+    {
+      try
+      {
+        m_Controller.Connect();
+      }
+      catch (Exception ex)
+      {
+        m_Error = ex;
+      }
     }
 
     [Test]
