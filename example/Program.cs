@@ -40,9 +40,6 @@ namespace Example
         tree.SetController(controller);
         controller.Connect();
         Application.Run(window);
-
-        // Stop following the controller once its window is gone.
-        tree.SetController(null);
       }
     }
 

@@ -39,7 +39,6 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5.Tests
     [TearDown]
     public void CloseTree()
     {
-      m_Tree.SetController(null);
       m_Window.Dispose();
     }
 
