@@ -111,17 +111,17 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5
         if (node == null)
           return;
 
-        // modulesx holds the task's current modules, modulesy those shown; nodes whose module is
-        // gone are removed by case-insensitive name.
-        List<DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module> modulesx = new List<DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module>();
-        modulesx.AddRange(sender.Modules);
+        // taskModules holds the task's current modules, shownModules those shown; nodes whose module
+        // is gone are removed by case-insensitive name.
+        List<DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module> taskModules = new List<DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module>();
+        taskModules.AddRange(sender.Modules);
 
-        List<DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module> modulesy = new List<DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module>();
+        List<DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module> shownModules = new List<DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module>();
         foreach (TreeNode n in node.Nodes)
-          modulesy.Add(n.Tag as DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module);
+          shownModules.Add(n.Tag as DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module);
 
-        foreach (DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module module in modulesy)
-          if (modulesx.Contains(module) == false)
+        foreach (DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module module in shownModules)
+          if (taskModules.Contains(module) == false)
           {
             foreach (TreeNode n in node.Nodes)
               if (n.Text.Equals(module.Name, StringComparison.OrdinalIgnoreCase))
@@ -133,8 +133,8 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5
 
         // Only modules that are not read-only are added. The insert index counts names that sort
         // before the new one: with A and C shown, B gets index 1.
-        foreach (DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module module in modulesx)
-          if (modulesy.Contains(module) == false)
+        foreach (DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module module in taskModules)
+          if (shownModules.Contains(module) == false)
           if ((module.Attributes & ModuleAttributes.ReadOnly) == 0) {
             // Add this module
             TreeNode n = new TreeNode(module.Name);
@@ -209,7 +209,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5
       // would add another.
       this.ClearTree();
 
-      TreeNode n, i;
+      TreeNode n, moduleNode;
 
       List<DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Task> tasks = new List<DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Task>(m_Controller.Rapid.Tasks);
       // Tasks and modules use their own sort order; task_Changed places new modules by name string
@@ -230,11 +230,11 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5
 
         foreach (DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module module in modules)
         {
-          i = new TreeNode(module.Name);
-          i.Tag = module;
-          i.ImageIndex = 1;
-          i.SelectedImageIndex = 1;
-          n.Nodes.Add(i);
+          moduleNode = new TreeNode(module.Name);
+          moduleNode.Tag = module;
+          moduleNode.ImageIndex = 1;
+          moduleNode.SelectedImageIndex = 1;
+          n.Nodes.Add(moduleNode);
         }
 
         n.Expand();
