@@ -200,7 +200,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5
             items.Add(lvi);
 
           // Sort list of items
-          items.Sort(this.CompareItems<ListViewItem>);
+          items.Sort(new Comparison<ListViewItem>(this.CompareItems));
 
           // Clear controller display
           lvControllers.Items.Clear();
@@ -327,10 +327,10 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5
       base.OnFormClosing( e );
     }
 
-    private int CompareItems<T>(T x, T y)
+    private int CompareItems(ListViewItem x, ListViewItem y)
     {
       // Culture-sensitive comparison of the first column text, which is the system name or host.
-      return String.Compare(((x as ListViewItem).Text), ((y as ListViewItem).Text));
+      return String.Compare(x.Text, y.Text);
     }
 
     private void lvControllers_SizeChanged(object sender, EventArgs e)
