@@ -75,11 +75,11 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5
     /// Removes the row whose ControllerInfo equals the dropped one; controllers without a row are
     /// ignored.
     /// </summary>
-    private void m_Scanner_DroppedController(ControllerInfo sender)
+    private void m_Scanner_DroppedController(ControllerInfo value)
     {
       try
       {
-        if (sender == null)
+        if (value == null)
           return;
 
         // Ensure UIThread
@@ -89,7 +89,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5
           Handler<ControllerInfo> h = new Handler<ControllerInfo>(this.m_Scanner_DroppedController);
           // Scanner events arrive on other threads; BeginInvoke replays this call on the UI thread
           // without blocking the scanner.
-          this.BeginInvoke(h, new object[] { sender });
+          this.BeginInvoke(h, new object[] { value });
           return;
         }
 
@@ -102,7 +102,7 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5
             continue;
           // Stops at the first match, relying on m_Scanner_NewController never adding the same
           // controller twice.
-          if (sender.Equals(ci))
+          if (value.Equals(ci))
           {
             // Remove it
             lvControllers.Items.Remove(item);
@@ -140,10 +140,9 @@ namespace DRAVEVIO.Robotics.Paint.Controls.Controller.IRC5
         {
           // A controller reported again, for example by a rescan, matches by Equals and is
           // ignored, so each controller keeps a single row.
-          foreach (ListViewItem item1 in lvControllers.Items)
+          foreach (ListViewItem existing in lvControllers.Items)
           {
-            item = item1;
-            ci = item1.Tag as ControllerInfo;
+            ci = existing.Tag as ControllerInfo;
 
             // Check if nopt in list already
             if (ci != null && value.Equals(ci))
